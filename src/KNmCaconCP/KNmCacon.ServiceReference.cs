@@ -17,6 +17,7 @@ namespace KNmCaconBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmCaconWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmCaconWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmCaconWCF/AS_GetParams", ReplyAction="http://kactus/IKNmCaconWCF/AS_GetParamsResponse")]

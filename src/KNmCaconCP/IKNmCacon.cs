@@ -8,7 +8,7 @@ namespace KNmCaconBD
     
     public interface IKNmCacon
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
 

@@ -367,8 +367,7 @@ namespace KNmCaconBD
             try
             {
                 object[] vParams = (object[])pDataIN;
-                int xReturn = com.GenerarRMT(vParams);
-                return xReturn;
+                return com.GenerarRMT(vParams);
             }
             catch (System.ServiceModel.FaultException ex)
             {
